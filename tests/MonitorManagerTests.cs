@@ -28,7 +28,7 @@ public class MonitorManagerTests
     {
         ("Cpu;CPU X;Temperature;Core #1", "50"),
         ("Cpu;CPU X;Temperature;CPU Core #2", "54"),
-        ("Cpu;CPU X;Temperature;Core #3 Distance to TjMax", "90"),
+        ("Cpu;CPU X;Temperature;Core #3 Distance", "90"),
         (CoreMax, "60"),
         (CoreAverage, "55"),
         (Package, "70"),
