@@ -53,6 +53,22 @@ public static class MonitorManager
             MonitorManager.computer = computer;
         }
     }
+
+    /// <summary>
+    /// Each hardware of the list followed by its sub-hardware, depth first. The Super I/O chip, for
+    /// one, is sub-hardware of the motherboard and never stands in the computer's own list.
+    /// </summary>
+    private static System.Collections.Generic.IEnumerable<LibreHardwareMonitor.Hardware.IHardware> AllHardware(System.Collections.Generic.IEnumerable<LibreHardwareMonitor.Hardware.IHardware> hardware)
+    {
+        foreach (LibreHardwareMonitor.Hardware.IHardware current in hardware)
+        {
+            yield return current;
+            foreach (LibreHardwareMonitor.Hardware.IHardware sub in AllHardware(current.SubHardware))
+            {
+                yield return sub;
+            }
+        }
+    }
     
     /// <summary>
     /// Unlike the getters, this does not call Init, so it does nothing until something else has
@@ -63,7 +79,7 @@ public static class MonitorManager
         LibreHardwareMonitor.Hardware.Computer computer = (LibreHardwareMonitor.Hardware.Computer)MonitorManager.computer;
         if (computer != null)
         {
-            foreach (LibreHardwareMonitor.Hardware.IHardware current in computer.Hardware)
+            foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
             {
                 current.Update();
             }
@@ -81,7 +97,7 @@ public static class MonitorManager
         LibreHardwareMonitor.Hardware.Computer computer = (LibreHardwareMonitor.Hardware.Computer)MonitorManager.computer;
         if (computer != null)
         {
-            foreach (LibreHardwareMonitor.Hardware.IHardware current in computer.Hardware)
+            foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
             {
                 switch (componentId)
                 {
@@ -174,7 +190,7 @@ public static class MonitorManager
             // value.
             return -99.0;
         }
-        foreach (LibreHardwareMonitor.Hardware.IHardware current in computer.Hardware)
+        foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
         {
             if (current.HardwareType == type)
             {
@@ -206,7 +222,7 @@ public static class MonitorManager
         {
             return -99.0;
         }
-        foreach (LibreHardwareMonitor.Hardware.IHardware current in computer.Hardware)
+        foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
         {
             if (current.HardwareType == type)
             {
@@ -249,9 +265,17 @@ public static class MonitorManager
         return result;
     }
     
+    /// <summary>
+    /// The motherboard itself seldom has sensors; its Super I/O chip is tried when it gives -1.
+    /// </summary>
     public static double GetMotherboardTemperature()
     {
-        return GetTemperatureForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.Motherboard, null);
+        double result = GetTemperatureForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.Motherboard, null);
+        if (result == -1.0)
+        {
+            result = GetTemperatureForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.SuperIO, null);
+        }
+        return result;
     }
 
     public static double GetStorageTemperature()
@@ -404,9 +428,18 @@ public static class MonitorManager
         return maxTemp;
     }
 
+    /// <summary>
+    /// CPU hardware seldom has fan sensors; when it gives -1, the Super I/O chip's first fan whose
+    /// name contains "CPU" is tried.
+    /// </summary>
     public static double GetCpuFanRpmInternal()
     {
-        return GetFanRpmForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.Cpu, null);
+        double result = GetFanRpmForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.Cpu, null);
+        if (result == -1.0)
+        {
+            result = GetFanRpmForHardwareType(LibreHardwareMonitor.Hardware.HardwareType.SuperIO, "CPU");
+        }
+        return result;
     }
 
     /// <summary>
@@ -434,7 +467,7 @@ public static class MonitorManager
         LibreHardwareMonitor.Hardware.Computer computer = (LibreHardwareMonitor.Hardware.Computer)MonitorManager.computer;
         if (computer != null && fullSensorNameManaged != null)
         {
-            foreach (LibreHardwareMonitor.Hardware.IHardware current in computer.Hardware)
+            foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
             {
                 foreach (LibreHardwareMonitor.Hardware.ISensor current2 in current.Sensors)
                 {

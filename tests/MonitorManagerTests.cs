@@ -18,6 +18,9 @@ public class MonitorManagerTests
     private const string IntelTemperature = "GpuIntel;Intel GPU;Temperature;GPU Core";
     private const string NvidiaFan = "GpuNvidia;Nvidia GPU;Fan;GPU Fan";
     private const string AmdFan = "GpuAmd;AMD GPU;Fan;GPU Fan";
+    private const string CpuFan = "Cpu;CPU X;Fan;CPU Fan";
+    private const string BoardTemperature = "Motherboard;Board;Temperature;System";
+    private const string SuperIOTemperature = "SuperIO;Chip;Temperature;Auxiliary";
 
     private static readonly string SensorFile = Path.Combine(AppContext.BaseDirectory, "sensors.txt");
 
@@ -32,7 +35,7 @@ public class MonitorManagerTests
         (CoreMax, "60"),
         (CoreAverage, "55"),
         (Package, "70"),
-        ("Cpu;CPU X;Fan;CPU Fan", "1200"),
+        (CpuFan, "1200"),
         (NvidiaTemperature, "65"),
         (NvidiaFan, "1500"),
         (AmdTemperature, "62"),
@@ -40,8 +43,11 @@ public class MonitorManagerTests
         (IntelTemperature, "58"),
         ("GpuIntel;Intel GPU;Fan;GPU Fan", "1300"),
         ("Motherboard;Board;Fan;System Fan", "900"),
-        ("Motherboard;Board;Temperature;System", "35"),
+        (BoardTemperature, "35"),
         ("Motherboard;Board;Temperature;Chipset", "45"),
+        (SuperIOTemperature, "40"),
+        ("SuperIO;Chip;Fan;Fan #1", "800"),
+        ("SuperIO;Chip;Fan;CPU Fan", "1100"),
         ("Storage;Drive;Temperature;Composite", "38.5"),
         ("Storage;Drive;Temperature;Sensor 2", "41"),
     };
@@ -85,20 +91,24 @@ public class MonitorManagerTests
     {
         Refresh();
         Assert.Equal(70, MonitorManager.GetCpuTemperature());
-        Write((Package, "80"));
+        Assert.Equal(40, MonitorManager.GetSpecificSensorValueInternal("Chip - Temperature - Auxiliary"));
+        Write((Package, "80"), (SuperIOTemperature, "44"));
         Assert.Equal(70, MonitorManager.GetCpuTemperature());
         MonitorManager.Update();
         Assert.Equal(80, MonitorManager.GetCpuTemperature());
+        Assert.Equal(44, MonitorManager.GetSpecificSensorValueInternal("Chip - Temperature - Auxiliary"));
     }
 
     [Fact]
     public void SpecificUpdateRefreshesOnlyTheNamedKind()
     {
         Refresh();
-        Write((Package, "80"), (NvidiaTemperature, ""), (AmdTemperature, "72"));
+        Write((Package, "80"), (NvidiaTemperature, ""), (AmdTemperature, "72"), (SuperIOTemperature, "44"));
         MonitorManager.SpecificUpdate(3);
         Assert.Equal(80, MonitorManager.GetCpuTemperature());
         Assert.Equal(65, MonitorManager.GetGpuTemperature());
+        MonitorManager.SpecificUpdate(2);
+        Assert.Equal(44, MonitorManager.GetSpecificSensorValueInternal("Chip - Temperature - Auxiliary"));
         MonitorManager.SpecificUpdate(0);
         MonitorManager.SpecificUpdate(12);
         Assert.Equal(65, MonitorManager.GetGpuTemperature());
@@ -134,6 +144,8 @@ public class MonitorManagerTests
         Refresh();
         Assert.Equal(35, MonitorManager.GetMotherboardTemperature());
         Assert.Equal(38.5, MonitorManager.GetStorageTemperature());
+        Refresh((BoardTemperature, ""));
+        Assert.Equal(40, MonitorManager.GetMotherboardTemperature());
     }
 
     [Fact]
@@ -160,6 +172,8 @@ public class MonitorManagerTests
         Refresh();
         Assert.Equal(1200, MonitorManager.GetCpuFanRpmInternal());
         Assert.Equal(1500, MonitorManager.GetGpuFanRpmInternal());
+        Refresh((CpuFan, ""));
+        Assert.Equal(1100, MonitorManager.GetCpuFanRpmInternal());
         Refresh((NvidiaFan, ""));
         Assert.Equal(1400, MonitorManager.GetGpuFanRpmInternal());
         Refresh((NvidiaFan, ""), (AmdFan, ""));

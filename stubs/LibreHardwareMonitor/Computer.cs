@@ -33,25 +33,30 @@ namespace LibreHardwareMonitor.Hardware
 
         /// <summary>
         /// Builds one hardware per kind and name, in file order, each with its sensors in file
-        /// order. No sensor has a value until its hardware is updated.
+        /// order. A SuperIO hardware is sub-hardware of the last motherboard before it in the file,
+        /// as on a real machine; with none before it, it is in the computer's own list. No sensor
+        /// has a value until its hardware is updated.
         /// </summary>
         public void Open()
         {
             string path = Environment.GetEnvironmentVariable("LHM_SENSORS");
+            List<FileHardware> made = new List<FileHardware>();
             foreach (SensorLine line in SensorLine.ReadAll(path))
             {
-                FileHardware hardware = null;
-                foreach (FileHardware existing in this.Hardware)
-                {
-                    if (existing.HardwareType == line.HardwareType && existing.Name == line.HardwareName)
-                    {
-                        hardware = existing;
-                    }
-                }
+                FileHardware hardware = made.Find(h => h.HardwareType == line.HardwareType && h.Name == line.HardwareName);
                 if (hardware == null)
                 {
                     hardware = new FileHardware(path, line.HardwareType, line.HardwareName);
-                    this.Hardware.Add(hardware);
+                    FileHardware board = made.FindLast(h => h.HardwareType == HardwareType.Motherboard);
+                    if (line.HardwareType == HardwareType.SuperIO && board != null)
+                    {
+                        board.SubHardware.Add(hardware);
+                    }
+                    else
+                    {
+                        this.Hardware.Add(hardware);
+                    }
+                    made.Add(hardware);
                 }
                 hardware.Sensors.Add(new FileSensor(line.SensorName, line.SensorType));
             }
@@ -74,6 +79,8 @@ namespace LibreHardwareMonitor.Hardware
         public HardwareType HardwareType { get; }
 
         public IList<ISensor> Sensors { get; } = new List<ISensor>();
+
+        public IList<IHardware> SubHardware { get; } = new List<IHardware>();
 
         /// <summary>
         /// Reads the file again and sets each sensor to the reading of its line now; a sensor whose

@@ -34,6 +34,12 @@ namespace LibreHardwareMonitor.Hardware
         System.Collections.Generic.IList<ISensor> Sensors { get; }
 
         /// <summary>
+        /// The hardware that hangs below this one, such as the motherboard's Super I/O chip. Updating
+        /// this hardware does not update it.
+        /// </summary>
+        System.Collections.Generic.IList<IHardware> SubHardware { get; }
+
+        /// <summary>
         /// Takes a new reading of each of this hardware's sensors.
         /// </summary>
         void Update();
