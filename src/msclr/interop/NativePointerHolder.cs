@@ -14,14 +14,14 @@ namespace msclr.interop
 
         /// <summary>
         /// The managed and unmanaged dispose paths both release the same pointer through
-        /// Module1.adi.
+        /// Marshal.FreeHGlobal.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
             {
-                Module1.adi((void*) this._ptr);
+                Marshal.FreeHGlobal((IntPtr) this._ptr);
                 // Keeps this object reachable until the native release has returned, so a
                 // finalizer cannot run partway through.
                 GC.KeepAlive(this);
@@ -42,7 +42,7 @@ namespace msclr.interop
 
         private unsafe void ReleasePointer()
         {
-            Module1.adi((void*) this._ptr);
+            Marshal.FreeHGlobal((IntPtr) this._ptr);
             GC.KeepAlive(this);
         }
     }
