@@ -13,12 +13,12 @@ public static class MonitorManager
     /// </summary>
     private static System.Reflection.Assembly ResolveAssembly(object sender, ResolveEventArgs args)
     {
-        string text = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-        string text2 = new System.Reflection.AssemblyName(args.Name).Name + ".dll";
-        string text3 = System.IO.Path.Combine(text, text2);
-        if (System.IO.File.Exists(text3))
+        string folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+        string fileName = new System.Reflection.AssemblyName(args.Name).Name + ".dll";
+        string path = System.IO.Path.Combine(folder, fileName);
+        if (System.IO.File.Exists(path))
         {
-            return System.Reflection.Assembly.LoadFrom(text3);
+            return System.Reflection.Assembly.LoadFrom(path);
         }
         return null;
     }
@@ -28,7 +28,7 @@ public static class MonitorManager
         computer = null;
         // Must be registered before any method touches a LibreHardwareMonitor type, or that
         // library may fail to load from a non-probed folder.
-        AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ResolveAssembly);
+        AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
     }
 
     /// <summary>
@@ -194,15 +194,15 @@ public static class MonitorManager
         {
             if (current.HardwareType == type)
             {
-                foreach (LibreHardwareMonitor.Hardware.ISensor current2 in current.Sensors)
+                foreach (LibreHardwareMonitor.Hardware.ISensor sensor in current.Sensors)
                 {
-                    if (current2.SensorType == LibreHardwareMonitor.Hardware.SensorType.Temperature)
+                    if (sensor.SensorType == LibreHardwareMonitor.Hardware.SensorType.Temperature)
                     {
-                        if (sensorNamePartialMatch == null || current2.Name.Contains(sensorNamePartialMatch))
+                        if (sensorNamePartialMatch == null || sensor.Name.Contains(sensorNamePartialMatch))
                         {
                             // A matching sensor with no current value ends the search with -1.
                             // Later matching sensors are not tried.
-                            return (double)(current2.Value.HasValue ? current2.Value.Value : -1f);
+                            return sensor.Value.HasValue ? sensor.Value.Value : -1f;
                         }
                     }
                 }
@@ -226,13 +226,13 @@ public static class MonitorManager
         {
             if (current.HardwareType == type)
             {
-                foreach (LibreHardwareMonitor.Hardware.ISensor current2 in current.Sensors)
+                foreach (LibreHardwareMonitor.Hardware.ISensor sensor in current.Sensors)
                 {
-                    if (current2.SensorType == LibreHardwareMonitor.Hardware.SensorType.Fan)
+                    if (sensor.SensorType == LibreHardwareMonitor.Hardware.SensorType.Fan)
                     {
-                        if (sensorNamePartialMatch == null || current2.Name.Contains(sensorNamePartialMatch))
+                        if (sensorNamePartialMatch == null || sensor.Name.Contains(sensorNamePartialMatch))
                         {
-                            return (double)(current2.Value.HasValue ? current2.Value.Value : -1f);
+                            return sensor.Value.HasValue ? sensor.Value.Value : -1f;
                         }
                     }
                 }
@@ -307,8 +307,7 @@ public static class MonitorManager
             {
                 if (sensor.SensorType == LibreHardwareMonitor.Hardware.SensorType.Temperature)
                 {
-                    string name = "Core Average";
-                    if (sensor.Name.Contains(name) && sensor.Value.HasValue)
+                    if (sensor.Name.Contains("Core Average") && sensor.Value.HasValue)
                     {
                         return sensor.Value.Value;
                     }
@@ -318,41 +317,41 @@ public static class MonitorManager
 
         double sum = 0.0;
         int count = 0;
-        foreach (LibreHardwareMonitor.Hardware.IHardware hardware2 in computer.Hardware)
+        foreach (LibreHardwareMonitor.Hardware.IHardware hardware in computer.Hardware)
         {
-            if (hardware2.HardwareType != LibreHardwareMonitor.Hardware.HardwareType.Cpu)
+            if (hardware.HardwareType != LibreHardwareMonitor.Hardware.HardwareType.Cpu)
             {
                 continue;
             }
-            foreach (LibreHardwareMonitor.Hardware.ISensor sensor2 in hardware2.Sensors)
+            foreach (LibreHardwareMonitor.Hardware.ISensor sensor in hardware.Sensors)
             {
-                if (sensor2.SensorType != LibreHardwareMonitor.Hardware.SensorType.Temperature)
+                if (sensor.SensorType != LibreHardwareMonitor.Hardware.SensorType.Temperature)
                 {
                     continue;
                 }
-                if (!sensor2.Value.HasValue)
+                if (!sensor.Value.HasValue)
                 {
                     continue;
                 }
-                string name2 = sensor2.Name;
+                string name = sensor.Name;
                 // Exclude aggregate and debug-ish names
-                if (name2.Contains("Average") || name2.Contains("Max") || name2.Contains("Distance"))
+                if (name.Contains("Average") || name.Contains("Max") || name.Contains("Distance"))
                 {
                     continue;
                 }
                 // Include only per-core temperature sensors
-                if (!name2.StartsWith("CPU Core #") && !name2.StartsWith("Core #"))
+                if (!name.StartsWith("CPU Core #") && !name.StartsWith("Core #"))
                 {
                     continue;
                 }
 
-                sum += (double)sensor2.Value.Value;
+                sum += sensor.Value.Value;
                 count++;
             }
         }
 
         // Example: cores at 50, 54 and 58 give 162 / 3 = 54.
-        return count > 0 ? (sum / (double)count) : -1.0;
+        return count > 0 ? (sum / count) : -1.0;
     }
 
     /// <summary>
@@ -379,8 +378,7 @@ public static class MonitorManager
             {
                 if (sensor.SensorType == LibreHardwareMonitor.Hardware.SensorType.Temperature)
                 {
-                    string name = "Core Max";
-                    if (sensor.Name.Contains(name) && sensor.Value.HasValue)
+                    if (sensor.Name.Contains("Core Max") && sensor.Value.HasValue)
                     {
                         return sensor.Value.Value;
                     }
@@ -391,37 +389,37 @@ public static class MonitorManager
         // -1 is both the starting value and the result when no core sensor qualifies. A real
         // reading at or below -1 would never replace it.
         double maxTemp = -1.0;
-        foreach (LibreHardwareMonitor.Hardware.IHardware hardware2 in computer.Hardware)
+        foreach (LibreHardwareMonitor.Hardware.IHardware hardware in computer.Hardware)
         {
-            if (hardware2.HardwareType != LibreHardwareMonitor.Hardware.HardwareType.Cpu)
+            if (hardware.HardwareType != LibreHardwareMonitor.Hardware.HardwareType.Cpu)
             {
                 continue;
             }
-            foreach (LibreHardwareMonitor.Hardware.ISensor sensor2 in hardware2.Sensors)
+            foreach (LibreHardwareMonitor.Hardware.ISensor sensor in hardware.Sensors)
             {
-                if (sensor2.SensorType != LibreHardwareMonitor.Hardware.SensorType.Temperature)
+                if (sensor.SensorType != LibreHardwareMonitor.Hardware.SensorType.Temperature)
                 {
                     continue;
                 }
-                if (!sensor2.Value.HasValue)
+                if (!sensor.Value.HasValue)
                 {
                     continue;
                 }
-                string name2 = sensor2.Name;
+                string name = sensor.Name;
                 // Exclude aggregate and debug-ish names
-                if (name2.Contains("Average") || name2.Contains("Max") || name2.Contains("Distance"))
+                if (name.Contains("Average") || name.Contains("Max") || name.Contains("Distance"))
                 {
                     continue;
                 }
                 // Include only per-core temperature sensors
-                if (!name2.StartsWith("CPU Core #") && !name2.StartsWith("Core #"))
+                if (!name.StartsWith("CPU Core #") && !name.StartsWith("Core #"))
                 {
                     continue;
                 }
 
-                if (sensor2.Value.Value > maxTemp)
+                if (sensor.Value.Value > maxTemp)
                 {
-                    maxTemp = (double)sensor2.Value.Value;
+                    maxTemp = sensor.Value.Value;
                 }
             }
         }
@@ -469,11 +467,11 @@ public static class MonitorManager
         {
             foreach (LibreHardwareMonitor.Hardware.IHardware current in AllHardware(computer.Hardware))
             {
-                foreach (LibreHardwareMonitor.Hardware.ISensor current2 in current.Sensors)
+                foreach (LibreHardwareMonitor.Hardware.ISensor sensor in current.Sensors)
                 {
-                    if (string.Format("{0} - {1} - {2}", current.Name, current2.SensorType.ToString(), current2.Name).Equals(fullSensorNameManaged))
+                    if (string.Format("{0} - {1} - {2}", current.Name, sensor.SensorType.ToString(), sensor.Name).Equals(fullSensorNameManaged))
                     {
-                        return (double)(current2.Value.HasValue ? current2.Value.Value : -1f);
+                        return sensor.Value.HasValue ? sensor.Value.Value : -1f;
                     }
                 }
             }
