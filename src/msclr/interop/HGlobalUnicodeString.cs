@@ -23,8 +23,7 @@ namespace msclr.interop
         /// </summary>
         public unsafe HGlobalUnicodeString(char** _to_object, string _from_object)
         {
-            IntPtr intPtr = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = intPtr;
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
             *_to_object = (char*) this._ip.ToPointer();
             // Keeps this object alive until the pointer has been published, so a finalizer cannot
             // free the buffer first.
